@@ -57,7 +57,7 @@ namespace CydeDor.Tools
 							currentWriter.Close();
 
 						string tableName = readLine.Substring(readLine.ToLower().IndexOf("table") + 6);
-						tableName = tableName.Substring(0, tableName.IndexOf("(") - 1);
+						tableName = tableName.Substring(0, tableName.IndexOf("("));
 						tableName = tableName.Replace('`', ' ').Trim();
 						Console.WriteLine(" Found table {0} ", tableName);
 
